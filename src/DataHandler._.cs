@@ -137,7 +137,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
         var lampScript = (LampSelectionFeatureBase)Script;
         // The lamp list is requested before the selected lamp. HandleSelectedLampData looks up the
         // index in the list that the first request fills.
-        base.ExecuteReadWriteFunction(() => lampScript.__n5af0acca57065538ce20fc86(ReadNode), FeatureSet.LampSelection.AvailableLamps);
+        base.ExecuteReadWriteFunction(() => lampScript.GetLampsAvailable(ReadNode), FeatureSet.LampSelection.AvailableLamps);
         base.ExecuteReadWriteFunction(() => lampScript.RefreshSelectedLamp(ReadNode), FeatureSet.LampSelection.SelectedLamp);
     }
 
@@ -146,7 +146,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
         var lampScript = (LampSelectionFeatureBase)Script;
         // Writing begins by reading the lamp list again. When that data arrives in the Saving
         // state, HandleFeatureDataReceived checks the choice and then writes it.
-        base.ExecuteReadWriteFunction(() => lampScript.__n5af0acca57065538ce20fc86(ReadNode), FeatureSet.LampSelection.AvailableLamps);
+        base.ExecuteReadWriteFunction(() => lampScript.GetLampsAvailable(ReadNode), FeatureSet.LampSelection.AvailableLamps);
     }
 
     public override void HandleFeatureDataReceived(string featureName)

@@ -83,7 +83,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
         return new List<UInt16> { FEATURE_MB };
     }
 
-    internal override void ReadSelectableLamps(NetworkNode node)
+    internal override void GetLampsAvailable(NetworkNode node)
     {
         // Clearing before queueing means the table is empty until the queued read adds rows.
         FeatureData[FeatureSet.GenericLampSelection.AvailableLamps].Clear();
@@ -110,7 +110,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
         // device back.
         FeatureData[FeatureSet.GenericLampSelection.SelectedLamp].Clear();
 
-        QueueAction(() => WriteSelectedLamp(selectedLampId, selectedLampVersion, node), FeatureSet.GenericLampSelection.SelectedLamp, ReadWriteStatus.Write,
+        QueueAction(() => SendLampSelection(selectedLampId, selectedLampVersion, node), FeatureSet.GenericLampSelection.SelectedLamp, ReadWriteStatus.Write,
             node);
     }
 
@@ -130,7 +130,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
     {          
         ReadMemoryBank(FEATURE_MB, NUMBER_OF_LAMP_TABLES_ADDR, 1, (message) =>
         {
-            if (message.Result != Result.OK) return;
+            if (message.Result != ReadWriteStatus.Success) return;
 
             // The first byte is the table count and drives how many further lamp reads follow.
             _numberOfLampTables = message.Data[0];
@@ -169,11 +169,11 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
                 string lampType = _lampTypes.ContainsKey(lampId) ? _lampTypes[lampId] : Strings.LampTypeUnknown;
                 int lampVersion = message.Data[1];
 
-                if (message.Result != Result.OK) return;
+                if (message.Result != ReadWriteStatus.Success) return;
 
                 AddAvailableLamp(lampId, lampType, lampVersion);
 
-                // The counter is shared instance state, so a second ReadSelectableLamps started
+                // The counter is shared instance state, so a second GetLampsAvailable started
                 // before this chain ends would alter how many rows are read.
                 if (_numberOfLampTables > 0)
                 {
@@ -187,7 +187,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
 
     #region Write Actions
 
-    protected override void WriteSelectedLamp(int selectedLampId, int selectedLampVersion, NetworkNode node)
+    protected override void SendLampSelection(int selectedLampId, int selectedLampVersion, NetworkNode node)
     {            
         byte[] cmd = new byte[2];
         // Convert.ToByte throws OverflowException for values outside 0 to 255, so the command is

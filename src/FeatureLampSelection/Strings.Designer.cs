@@ -86,5 +86,323 @@ namespace FeatureLampSelection {
                 return ResourceManager.GetString(StringLookup.cz(34118), resourceCulture);
             }
         }
+        
+        internal static string LampSelection_LampName_0 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_0", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_1 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_1", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_2 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_2", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_3 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_3", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_4 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_4", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_5 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_5", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_6 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_6", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_7 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_7", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_8 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_8", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_9 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_9", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_10 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_10", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_11 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_11", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_12 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_12", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_13 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_13", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_14 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_14", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_15 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_15", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_16 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_16", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_17 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_17", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_18 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_18", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_19 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_19", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_20 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_20", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_21 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_21", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_22 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_22", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_23 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_23", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_24 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_24", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_25 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_25", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_26 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_26", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_27 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_27", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_28 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_28", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_29 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_29", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_30 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_30", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_31 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_31", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_32 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_32", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_33 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_33", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_34 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_34", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_35 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_35", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_36 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_36", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_37 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_37", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_38 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_38", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_39 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_39", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_40 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_40", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_41 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_41", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_42 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_42", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_LampName_43 {
+            get {
+                return ResourceManager.GetString("LampSelection_LampName_43", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_DefaultLampType {
+            get {
+                return ResourceManager.GetString("LampSelection_DefaultLampType", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelection_VersionSeparator {
+            get {
+                return ResourceManager.GetString("LampSelection_VersionSeparator", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelectionColumn_ButtonId {
+            get {
+                return ResourceManager.GetString("LampSelectionColumn_ButtonId", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelectionColumn_LampTypeString {
+            get {
+                return ResourceManager.GetString("LampSelectionColumn_LampTypeString", resourceCulture);
+            }
+        }
+        
+        internal static string LampSelectionColumn_LampVersion {
+            get {
+                return ResourceManager.GetString("LampSelectionColumn_LampVersion", resourceCulture);
+            }
+        }
+        
+        internal static string LampIndex {
+            get {
+                return ResourceManager.GetString("LampIndex", resourceCulture);
+            }
+        }
+        
+        internal static string LampType {
+            get {
+                return ResourceManager.GetString("LampType", resourceCulture);
+            }
+        }
+        
+        internal static string LampVersion {
+            get {
+                return ResourceManager.GetString("LampVersion", resourceCulture);
+            }
+        }
+        
+        internal static string LampTypeUnknown {
+            get {
+                return ResourceManager.GetString("LampTypeUnknown", resourceCulture);
+            }
+        }
     }
 }
