@@ -24,7 +24,17 @@ internal static class Program
             return 2;
         }
 
-        LampController device = new LampController(File.ReadAllLines(args[0]));
+        LampController device;
+        try
+        {
+            device = new LampController(File.ReadAllLines(args[0]));
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine("cannot use the device file: " + e.Message);
+            return 1;
+        }
+
         LampSelectionViewModel model = new LampSelectionViewModel("LampSelection", "Lamp Selection");
         LampSelectionHandler handler = Open(device, device.Node, model);
         if (handler == null)
