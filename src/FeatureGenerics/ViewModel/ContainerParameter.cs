@@ -24,11 +24,7 @@ namespace FeatureGenerics.ViewModel
 
         public override object Clone()
         {
-            ContainerParameter<T> clone = new ContainerParameter<T>(Name, ReadableName);
-            clone.Copy(this);
-            clone._status = _status;
-            clone._message = _message;
-            return clone;
+            return CloneInto(new ContainerParameter<T>(Name, ReadableName));
         }
 
         /// <summary>

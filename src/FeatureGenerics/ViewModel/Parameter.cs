@@ -69,6 +69,17 @@ namespace FeatureGenerics.ViewModel
 
         public abstract SerializedFeatureItemData Serialize();
 
+        /// <summary>
+        /// Gives a new parameter this one's values and status.
+        /// </summary>
+        protected object CloneInto(Parameter clone)
+        {
+            clone.Copy(this);
+            clone._status = _status;
+            clone._message = _message;
+            return clone;
+        }
+
         protected void InvokeValueChanged()
         {
             ValueChanged?.Invoke(this);

@@ -36,11 +36,7 @@ namespace FeatureGenerics.ViewModel
 
         public override object Clone()
         {
-            Parameter<T> clone = new Parameter<T>(Name, ReadableName);
-            clone.Copy(this);
-            clone._status = _status;
-            clone._message = _message;
-            return clone;
+            return CloneInto(new Parameter<T>(Name, ReadableName));
         }
 
         /// <summary>
