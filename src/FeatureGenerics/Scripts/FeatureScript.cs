@@ -88,11 +88,10 @@ namespace FeatureGenerics.Scripts
                 return;
             }
 
-            QueuedAction action = _current;
             _openRequests++;
             _commManager.WriteCommandEntry(node, memoryBank, command, data, message =>
             {
-                action.Succeeded &= message.Result == ReadWriteStatus.Success;
+                _current.Succeeded &= message.Result == ReadWriteStatus.Success;
                 RequestAnswered();
             });
         }
