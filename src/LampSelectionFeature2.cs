@@ -134,7 +134,8 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
 
             // The first byte is the table count and drives how many further lamp reads follow.
             _numberOfLampTables = message.Data[0];
-            ReadLampsFromDevice(node);
+            if (_numberOfLampTables > 0)
+                ReadLampsFromDevice(node);
 
         }, node);
     }                        
@@ -156,7 +157,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
 
     /// <summary>
     /// Reads one lamp entry per call and chains the next read from the callback, so reads stay
-    /// sequential; with a count of N this adds N+1 rows, e.g. a count of 2 yields three rows.
+    /// sequential; with a count of N this adds N rows, e.g. a count of 2 yields two rows.
     /// </summary>
     void ReadLampsFromDevice(NetworkNode node)
     {
@@ -175,7 +176,7 @@ internal class LampSelectionFeature2 : LampSelectionFeatureBase
 
                 // The counter is shared instance state, so a second GetLampsAvailable started
                 // before this chain ends would alter how many rows are read.
-                if (_numberOfLampTables > 0)
+                if (_numberOfLampTables > 1)
                 {
                     _numberOfLampTables -= 1;
                     ReadLampsFromDevice(node);

@@ -6,6 +6,7 @@ using CommLayerInterface;
 using FeatureGenerics.DataHandler;
 using FeatureLampSelection;
 using NetworkLayout;
+using Utility;
 using Xunit;
 using static Lamps;
 
@@ -82,6 +83,7 @@ public class DeviceTests
 
         handler.Read();
 
+        Assert.Equal(3, handler.Script.GetData(FeatureSet.GenericLampSelection.AvailableLamps).Rows.Count);
         Assert.Equal($"2 Green LED 1, 6 Color Temperature 2, 25 {Strings.LampTypeUnknown} 1", Lamps(model));
         Assert.Equal(0, model.SelectedLampIndex.Value);
     }

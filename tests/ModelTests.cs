@@ -40,6 +40,9 @@ public class ModelTests
         model.SelectedLampIndex.Value = 1;
         model.ValidateModelDelegate(model);
         Assert.True(model.IsValid);
+        model.SelectedLampIndex.Value = 2;
+        model.ValidateModelDelegate(model);
+        Assert.False(model.IsValid);
     }
 
     [Fact]

@@ -79,8 +79,8 @@ namespace FeatureLampSelection
             }
             else
             {
-                // Any value other than -1 is marked valid here, with no check against Max.
-                concreteViewModel.SelectedLampIndex.Status = ParameterStatus.Valid;
+                // An index from 0 to Max is valid; any other is marked invalid.
+                concreteViewModel.SelectedLampIndex.Validate();
             }
         }
     }
