@@ -186,27 +186,29 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
             lamp.Id.Value = (int)row["ID"];
             lamp.Type = (string)row["Type"];
             lamp.Version.Value = (int)row["Version"];
+            string mergedType = $"{lamp.Type} {Strings.PromptText}";
             
             // Rows arrive sorted by ID, and the first row seen for a type is added as is. A later
-            // row with the same type and the same version is dropped.
-            if(TempModel.SelectableLamps.Parameters.All(lp => lp.Type != lamp.Type))
+            // row with the same type and the same version is dropped; a merged entry still
+            // counts as its type.
+            if(TempModel.SelectableLamps.Parameters.All(lp => lp.Type != lamp.Type && lp.Type != mergedType))
             {
                 TempModel.SelectableLamps.Parameters.Add(lamp);
             }
             else
             {
-                var existingLamp = TempModel.SelectableLamps.Parameters.Single(lp => lp.Type == lamp.Type);
+                var existingLamp = TempModel.SelectableLamps.Parameters.Single(lp => lp.Type == lamp.Type || lp.Type == mergedType);
                 if (existingLamp.Version.Value != lamp.Version.Value)
                 {
                     // Removes the entry already in the list so that only one entry per type
                     // remains. The higher version is kept and its type gets the prompt text
                     // appended. With versions 2 then 3 of one type, version 3 is kept with the
                     // suffix. With 3 then 2, version 3 is kept the same way.
-                    var unselectedLamp = TempModel.SelectableLamps.Parameters.Single(lp => lp.Type == lamp.Type);
+                    var unselectedLamp = TempModel.SelectableLamps.Parameters.Single(lp => lp.Type == lamp.Type || lp.Type == mergedType);
                     TempModel.SelectableLamps.Parameters.Remove(unselectedLamp);
                     if (unselectedLamp.Version.Value > lamp.Version.Value)
                     {
-                        unselectedLamp.Type += $" {Strings.PromptText}";
+                        unselectedLamp.Type = mergedType;
                         TempModel.SelectableLamps.Parameters.Add(unselectedLamp);
                     }
                     else

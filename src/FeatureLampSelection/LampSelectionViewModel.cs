@@ -120,8 +120,9 @@ namespace FeatureLampSelection
             isEqual &= FeatureVersion == otherVM.FeatureVersion;
 
 
-            // This checks only that each of our lamp ids appears in the other model, so extra
-            // lamps on the other side or a different order still compare equal.
+            // Both models hold as many lamps, and each of our lamp ids appears in the other model,
+            // so a different order still compares equal.
+            isEqual &= SelectableLamps.Parameters.Count == otherVM.SelectableLamps.Parameters.Count;
             foreach (LampSelection selectableLamp in SelectableLamps.Parameters)
                 isEqual &= otherVM.SelectableLamps.Parameters.Any(x => x.Id.Value == selectableLamp.Id.Value);
 
