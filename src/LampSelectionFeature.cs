@@ -22,7 +22,7 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
     private const int EEPROM_TABLE = 8000;
 
     private readonly Dictionary<int, string> _lampTypes = new Dictionary<int, string>();
-    private readonly List<string> _retreivedTypes = new List<string>();
+    private readonly List<string> _retrievedTypes = new List<string>();
 
     /// <summary>
     /// Initializes a new instance of the <see cref="LampSelectionFeature" /> class.
@@ -108,7 +108,7 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
         this.FeatureData.Add(FeatureSet.LampSelection.SelectedLamp, selDt);
     }
 
-    public override System.Collections.Generic.List<ushort> UsedMemoryBanks()
+    public override List<ushort> UsedMemoryBanks()
     {
         // Only the feature bank is listed, though writes go to the generic command bank.
         return new List<ushort>() { FEATURE_MB };
@@ -155,14 +155,14 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
     {
         // The duplicate check only holds for one pass, so it is reset before the first read of a
         // new pass.
-        this._retreivedTypes.Clear();
-        this.SelectedLampVersion(node);
+        this._retrievedTypes.Clear();
+        this.ReadLampsFromDevice(node);
     }
 
     protected override void ReadSelectedLampBank(NetworkNode node)
     {
         // Three bytes: two for the lamp id and one for the version.
-        this.ReadMemoryBank(FEATURE_MB, LAMP_SELECTED_ADDR, 3, this.ProcessLampType, node);
+        this.ReadMemoryBank(FEATURE_MB, LAMP_SELECTED_ADDR, 3, this.ProcessSelectedLamp, node);
     }
 
     protected override void SendLampSelection(int lampId, int lampVersion, NetworkNode node)
@@ -181,16 +181,16 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
     /// Reads the lamp type attribute.
     /// </summary>
     /// <param name="node">Network node in which command is to be sent</param>
-    private void SelectedLampVersion(NetworkNode node)
+    private void ReadLampsFromDevice(NetworkNode node)
     {
-        this.ReadMemoryBank(FEATURE_MB, LAMP_TYPE_ADDR, 3, message => this.SelectedLampVersion(message, node), node);
+        this.ReadMemoryBank(FEATURE_MB, LAMP_TYPE_ADDR, 3, message => this.ProcessLampType(message, node), node);
     }
 
     /// <summary>
     /// Processes the selected lamp.
     /// </summary>
     /// <param name="message">The message.</param>
-    private void ProcessLampType(CommunicationMessage message)
+    private void ProcessSelectedLamp(CommunicationMessage message)
     {
         // Same layout as the lamp type read: high byte, low byte, then version; the id is stored
         // even when it has no name in the table.
@@ -207,7 +207,7 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
     /// </summary>
     /// <param name="message">The message.</param>
     /// <param name="node">Network node in which command is to be sent</param>
-    private void SelectedLampVersion(CommunicationMessage message, NetworkNode node)
+    private void ProcessLampType(CommunicationMessage message, NetworkNode node)
     {
         // The first two data bytes are the lamp id, high byte first, and the third is the version;
         // bytes 0x01, 0x2B, 0x02 give id 299, version 2.
@@ -217,7 +217,7 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
         string lampType = this._lampTypes.ContainsKey(lampId) ? this._lampTypes[lampId] : Strings.LampSelection_DefaultLampType;
         // Each lamp type and version pair is added once; a duplicate or a failed read ends the
         // chain, since the next read is only queued inside this branch.
-        if (!this._retreivedTypes.Contains(lampType + Strings.LampSelection_VersionSeparator + lampVersion) && (message.Result == ReadWriteStatus.Success))
+        if (!this._retrievedTypes.Contains(lampType + Strings.LampSelection_VersionSeparator + lampVersion) && (message.Result == ReadWriteStatus.Success))
         {
             // Id 0 is not listed but still continues the chain, so the read goes on past it.
             if (lampId != 0)
@@ -227,12 +227,12 @@ internal class LampSelectionFeature : LampSelectionFeatureBase
                     lampType,
                     lampVersion);
 
-                this._retreivedTypes.Add(lampType + Strings.LampSelection_VersionSeparator + lampVersion);
+                this._retrievedTypes.Add(lampType + Strings.LampSelection_VersionSeparator + lampVersion);
             }
 
             // Reads the same bank again for the next entry, so reading continues until a duplicate
             // or a failed read.
-            this.SelectedLampVersion(node);
+            this.ReadLampsFromDevice(node);
         }
     }
 }
