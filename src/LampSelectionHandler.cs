@@ -9,9 +9,9 @@ using Utility;
 
 internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
 {
-    private LampSelectionViewModelData Model => (LampSelectionViewModelData)base.Model;
+    private new LampSelectionViewModelData Model => (LampSelectionViewModelData)base.Model;
 
-    private LampSelectionViewModelData TempModel => (LampSelectionViewModelData)base.TempModel;
+    private new LampSelectionViewModelData TempModel => (LampSelectionViewModelData)base.TempModel;
 
     public LampSelectionHandler(LampSelectionViewModel model, IFeatures feature) : base(model, feature)
     {
@@ -91,7 +91,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
             return null;
         }
 
-        var temp = availableLampsItemData.FeatureData;
+        var availableLampsTable = availableLampsItemData.FeatureData;
         selectedLampItemData = data.ItemData[FeatureSet.LampSelection.SelectedLamp];
         if (selectedLampItemData.FeatureData.Rows.Count == 0)
         {
@@ -101,7 +101,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
 
         // Read all the available lamps
         copiedModel.SelectableLamps.Parameters.Clear();
-        foreach (DataRow row in temp.Rows)
+        foreach (DataRow row in availableLampsTable.Rows)
         {
             var lamp = new LampSelection();
             lamp.Id.Value = (int)row["ID"];
@@ -111,7 +111,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
         }
         // The index range follows the loaded row count. For example, three rows allow the indices
         // 0 to 2.
-        copiedModel.SelectedLampIndex.Max = temp.Rows.Count - 1;
+        copiedModel.SelectedLampIndex.Max = availableLampsTable.Rows.Count - 1;
 
         // Figure out which lamp is selected
         var selectedLampId = (int)selectedLampItemData.FeatureData.Rows[0]["ID"];
@@ -160,7 +160,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
                 // before the choice is written to the device.
                 if (base.State == FeatureStates.Saving)
                 {
-                    if (EvaluateInitComplete())
+                    if (FindCurrentLampOnDevice())
                         WriteLampData();
                     else
                         base.SetActionResultStatus(false, Strings.TooltipText);
@@ -177,10 +177,10 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
         // Sorting by ID fixes the order of the merge. It also fixes the list order that the
         // selected index refers to.
         data.DefaultView.Sort = "ID";
-        DataTable sortedActiveLampsTable = data.DefaultView.ToTable();
+        DataTable sortedAvailableLampsTable = data.DefaultView.ToTable();
 
         TempModel.SelectableLamps.Parameters.Clear();
-        foreach (DataRow row in sortedActiveLampsTable.Rows)
+        foreach (DataRow row in sortedAvailableLampsTable.Rows)
         {
             LampSelection lamp = new LampSelection();
             lamp.Id.Value = (int)row["ID"];
@@ -204,16 +204,15 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
                     // remains. The higher version is kept and its type gets the prompt text
                     // appended. With versions 2 then 3 of one type, version 3 is kept with the
                     // suffix. With 3 then 2, version 3 is kept the same way.
-                    var unselectedLamp = TempModel.SelectableLamps.Parameters.Single(lp => lp.Type == lamp.Type || lp.Type == mergedType);
-                    TempModel.SelectableLamps.Parameters.Remove(unselectedLamp);
-                    if (unselectedLamp.Version.Value > lamp.Version.Value)
+                    TempModel.SelectableLamps.Parameters.Remove(existingLamp);
+                    if (existingLamp.Version.Value > lamp.Version.Value)
                     {
-                        unselectedLamp.Type = mergedType;
-                        TempModel.SelectableLamps.Parameters.Add(unselectedLamp);
+                        existingLamp.Type = mergedType;
+                        TempModel.SelectableLamps.Parameters.Add(existingLamp);
                     }
                     else
                     {
-                        lamp.Type += $" {Strings.PromptText}";
+                        lamp.Type = mergedType;
                         TempModel.SelectableLamps.Parameters.Add(lamp);
                     }
                 }
@@ -233,7 +232,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
         });
     }
 
-    private bool EvaluateInitComplete()
+    private bool FindCurrentLampOnDevice()
     {
         var currentSelectedLamp = Model.SelectableLamps.Parameters[Model.SelectedLampIndex.Value];
         // The chosen lamp is matched by ID and version. Type is not compared, because merged
@@ -270,7 +269,7 @@ internal class LampSelectionHandler : FeatureDataHandlerBase, IFileDataHandler
     private void WriteLampData()
     {
         var lampScript = (LampSelectionFeatureBase)Script;
-        // Uses the index set by EvaluateInitComplete. That index can be -1 if no entry matched
+        // Uses the index set by FindCurrentLampOnDevice. That index can be -1 if no entry matched
         // after the version change.
         var selectedLamp = TempModel.SelectableLamps.Parameters[TempModel.SelectedLampIndex.Value];
         ExecuteReadWriteFunction(() => lampScript.SelectLamp(selectedLamp.Id.Value, selectedLamp.Version.Value, WriteNode), FeatureSet.LampSelection.SelectedLamp);
