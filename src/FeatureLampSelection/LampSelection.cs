@@ -117,8 +117,8 @@ namespace FeatureLampSelection
             // Reversed operands sort by descending Id: this Id 3 against other Id 5 gives
             // 5.CompareTo(3) = 1, so the higher Id comes first. A non-LampSelection argument
             // throws InvalidCastException.
-            var utility = (LampSelection)obj;
-            return utility.Id.Value.CompareTo(Id.Value);
+            var lampSelection = (LampSelection)obj;
+            return lampSelection.Id.Value.CompareTo(Id.Value);
         }
 
         public override bool Equals(object obj)

@@ -57,7 +57,7 @@ namespace FeatureLampSelection
 
                 // The model is valid only if the base parameters and every selectable lamp are
                 // valid; all lamps are checked, with no early exit.
-                foreach (LampSelection selectableLamp in ((ContainerParameter<LampSelection>)Parameters[LampSelectionParameterId.SelectableLamps]).Parameters)
+                foreach (LampSelection selectableLamp in SelectableLamps.Parameters)
                     isValid &= selectableLamp.IsValid;
 
                 return isValid;
@@ -78,9 +78,9 @@ namespace FeatureLampSelection
             InitializeParameterDictionary();
             CorrectModelDelegate = LampSelectionModelValidator.ValidateModel;
                         
-            ((Parameter<int>)Parameters[LampSelectionParameterId.SelectedLampIndex]).Max = ((ContainerParameter<LampSelection>)Parameters[LampSelectionParameterId.SelectableLamps]).Parameters.Count - 0x01;
-            ((Parameter<int>)Parameters[LampSelectionParameterId.SelectedLampIndex]).Min = 0x00;
-            ((Parameter<int>)Parameters[LampSelectionParameterId.SelectedLampIndex]).Value = 0x00;                                
+            SelectedLampIndex.Max = SelectableLamps.Parameters.Count - 1;
+            SelectedLampIndex.Min = 0;
+            SelectedLampIndex.Value = 0;
         }
 
         /// <summary>
@@ -102,8 +102,7 @@ namespace FeatureLampSelection
 
         public override object Clone()
         {
-            LampSelectionViewModelData clone = new LampSelectionViewModelData(this);
-            return clone;
+            return new LampSelectionViewModelData(this);
         }
 
         public override bool EqualsViewModelFromDevice(FeatureViewModel other, bool compareEnable, bool compareConfiguration)
